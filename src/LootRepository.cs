@@ -135,8 +135,8 @@ public sealed class LootRepository
         var path = Path.Combine(folder, "Zones.json");
         var data = new JsonObject { ["Zones"] = new JsonArray(new JsonObject
         {
-            ["TopLeft"] = $"X={x1:0.###} Y={y1:0.###}",
-            ["BottomRight"] = $"X={x2:0.###} Y={y2:0.###}"
+            ["TopLeft"] = FormattableString.Invariant($"X={x1:0.###} Y={y1:0.###}"),
+            ["BottomRight"] = FormattableString.Invariant($"X={x2:0.###} Y={y2:0.###}")
         }) };
         WriteSafe(path, data);
         return new ZoneInfo { Name = name, Folder = folder, TopLeftX = x1, TopLeftY = y1, BottomRightX = x2, BottomRightY = y2 };
