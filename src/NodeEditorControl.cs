@@ -99,7 +99,7 @@ public partial class NodeEditorControl : UserControl
         if (loading || FileList.SelectedItem is not NodeFileEntry entry || repository is null) return;
         // If the user cancels the prompt, the previous file is selected again with loading set, so
         // this handler ignores that change.
-        if (currentFile is not null && currentFile.Name != entry.Name && !ConfirmLeave())
+        if (currentFile is not null && !ConfirmLeave())
         {
             loading = true;
             FileList.SelectedItem = currentFile;
@@ -119,6 +119,7 @@ public partial class NodeEditorControl : UserControl
         var json = repository.LoadNodeFile(entry.Name, out var fromGameInstallation);
         root = new EditableLootNode(json, null, MarkDirty) { IsExpanded = true };
         EditTree.ItemsSource = new[] { root };
+        FileList.SelectedItem = visibleFiles.FirstOrDefault(x => x.Name.Equals(entry.Name, StringComparison.OrdinalIgnoreCase));
         EditorTitle.Text = entry.Name + ".json";
         InheritedBadge.Visibility = fromGameInstallation ? Visibility.Visible : Visibility.Collapsed;
         dirty = false;
