@@ -39,7 +39,7 @@ public sealed class LootRepository
     public List<SpawnerEntry> LoadSpawners(ZoneInfo? zone)
     {
         Directory.CreateDirectory(OverrideRoot);
-        var inherited = Directory.Exists(DefaultSpawners)
+        var isOverride = Directory.Exists(DefaultSpawners)
             ? Directory.EnumerateFiles(DefaultSpawners, "*.json", SearchOption.TopDirectoryOnly).ToDictionary(file => Path.GetFileNameWithoutExtension(file)!, _ => false, StringComparer.OrdinalIgnoreCase)
             : new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
         // A null zone means the shared override folder rather than a zone folder.
@@ -48,8 +48,8 @@ public sealed class LootRepository
         // override-only names. Zones.json holds the zone bounds, not a spawner, so it is skipped.
         if (Directory.Exists(dir))
             foreach (var file in Directory.EnumerateFiles(dir, "*.json", SearchOption.TopDirectoryOnly).Where(file => !Path.GetFileName(file).Equals("Zones.json", StringComparison.OrdinalIgnoreCase)))
-                inherited[Path.GetFileNameWithoutExtension(file)!] = true;
-        return inherited.OrderBy(pair => pair.Key).Select(pair => new SpawnerEntry(pair.Key, pair.Value)).ToList();
+                isOverride[Path.GetFileNameWithoutExtension(file)!] = true;
+        return isOverride.OrderBy(pair => pair.Key).Select(pair => new SpawnerEntry(pair.Key, pair.Value)).ToList();
     }
 
     public JsonObject LoadSpawner(string name, ZoneInfo? zone, out bool inherited)
@@ -71,12 +71,12 @@ public sealed class LootRepository
     public List<NodeFileEntry> LoadNodeFiles()
     {
         Directory.CreateDirectory(NodeOverrideRoot);
-        var inherited = Directory.Exists(DefaultNodes)
+        var isOverride = Directory.Exists(DefaultNodes)
             ? Directory.EnumerateFiles(DefaultNodes, "*.json", SearchOption.TopDirectoryOnly).ToDictionary(file => Path.GetFileNameWithoutExtension(file)!, _ => false, StringComparer.OrdinalIgnoreCase)
             : new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
         foreach (var file in Directory.EnumerateFiles(NodeOverrideRoot, "*.json", SearchOption.TopDirectoryOnly))
-            inherited[Path.GetFileNameWithoutExtension(file)!] = true;
-        return inherited.OrderBy(pair => pair.Key).Select(pair => new NodeFileEntry(pair.Key, pair.Value)).ToList();
+            isOverride[Path.GetFileNameWithoutExtension(file)!] = true;
+        return isOverride.OrderBy(pair => pair.Key).Select(pair => new NodeFileEntry(pair.Key, pair.Value)).ToList();
     }
 
     public JsonObject LoadNodeFile(string name, out bool inherited)

@@ -116,12 +116,12 @@ public partial class NodeEditorControl : UserControl
         // afterwards.
         loading = true;
         currentFile = entry;
-        var json = repository.LoadNodeFile(entry.Name, out var fromGameInstallation);
+        var json = repository.LoadNodeFile(entry.Name, out var inherited);
         root = new EditableLootNode(json, null, MarkDirty) { IsExpanded = true };
         EditTree.ItemsSource = new[] { root };
         FileList.SelectedItem = visibleFiles.FirstOrDefault(x => x.Name.Equals(entry.Name, StringComparison.OrdinalIgnoreCase));
         EditorTitle.Text = entry.Name + ".json";
-        InheritedBadge.Visibility = fromGameInstallation ? Visibility.Visible : Visibility.Collapsed;
+        InheritedBadge.Visibility = inherited ? Visibility.Visible : Visibility.Collapsed;
         dirty = false;
         selected = null;
         ShowSelected();
