@@ -1,7 +1,3 @@
-using System.Text.Json;
-using System.Text.Json.Nodes;
-using System.Windows;
-
 namespace SELMELIO.ScumLootConfigurator;
 
 /// <summary>

@@ -251,7 +251,7 @@ public partial class NodeEditorControl : UserControl
 
 public sealed class RarityBrushConverter : IValueConverter
 {
-    public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
         bool background = string.Equals(parameter?.ToString(), "Background", StringComparison.OrdinalIgnoreCase);
         // Spaces are removed and case is ignored, so "Very Rare" and "VeryRare" get the same
@@ -273,5 +273,5 @@ public sealed class RarityBrushConverter : IValueConverter
         // Alpha 42 of 255 gives a background of about 16% opacity.
         return new SolidColorBrush(Color.FromArgb(42, c.R, c.G, c.B));
     }
-    public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => Binding.DoNothing;
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => Binding.DoNothing;
 }
